@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content.PM;
 using Android.OS;
 using Android.Content;
-using TechLocation.ViewModels;
 using CommunityToolkit.Mvvm.Messaging;
 using TechLocation.Services;
 using TechLocation.Models;

@@ -3,7 +3,6 @@ using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Mvvm.Messaging;
 using MetroLog.MicrosoftExtensions;
 using MetroLog.Operators;
-using TechLocation.Messages;
 using Microsoft.Maui.LifecycleEvents;
 using Android.Webkit;
 using Microsoft.Maui.Handlers;

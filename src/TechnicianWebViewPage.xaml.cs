@@ -213,7 +213,7 @@ public partial class TechnicianWebViewPage : ContentPage
         }
         catch (Exception ex)
         {
-            _logger.LogError("Error in TechnicianWebView_Navigated: {0}", ex.Message);
+            _logger.LogError("Error in TechnicianWebView_Navigating: {0}", ex.Message);
         }
 
     }

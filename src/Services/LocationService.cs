@@ -52,14 +52,14 @@ public partial class LocationService : ILocationService {
             Longitude = e.Longitude
         };
         // Any failure is logged locally and then sent to the server's error log. If that also
-        // fails, the local entry repeats the first response's status, not the error log's.
+        // fails, the local entry gives the error log's status.
         var response = await _restService.SaveCurrentLocationAsync(dto);
         if (!response.IsSuccessStatusCode) {
             var message = $"FAILED to update location (tech: {_technicianId}) - status: {response.StatusCode} message: {response.RequestMessage}";
             _logger.LogError(message);
             var errorResult = await _restService.LogErrorAsync("Technician Location Message: " + message);
             if (!errorResult.IsSuccessStatusCode) {
-                _logger.LogError("Log Error FAILED.  status: {0} message: {1}", response.StatusCode.ToString(), response.RequestMessage);
+                _logger.LogError("Log Error FAILED.  status: {0} message: {1}", errorResult.StatusCode.ToString(), errorResult.RequestMessage);
             }
         }
     }

@@ -8,6 +8,9 @@ namespace TechLocation.Services;
 
 public class RestService : IRestService
 {
+    // The hosts, unless TECHAPP_API_URL and TECHAPP_GPS_URL name others.
+    static readonly string TechHost = Environment.GetEnvironmentVariable("TECHAPP_API_URL") ?? "https://tech.example";
+    static readonly string LocationHost = Environment.GetEnvironmentVariable("TECHAPP_GPS_URL") ?? "https://api-internal.example";
     HttpClient _client;
     JsonSerializerOptions _serializerOptions;
     private readonly IAlertService _alertService;
@@ -29,7 +32,7 @@ public class RestService : IRestService
 
     public async Task<VersionInfo> GetMobileVersionAsync()
     {
-        Uri uri = new Uri($"https://tech.example/Admin/GetMobileVersion");
+        Uri uri = new Uri($"{TechHost}/Admin/GetMobileVersion");
 
         try
         {
@@ -61,7 +64,7 @@ public class RestService : IRestService
     }
     public async Task<HttpResponseMessage> SaveCurrentLocationAsync(LocationDto location)
     {
-        Uri uri = new Uri($"https://api-internal.example/prod/v2/api/GPSLocation");
+        Uri uri = new Uri($"{LocationHost}/prod/v2/api/GPSLocation");
 
         try
         {
@@ -95,7 +98,7 @@ public class RestService : IRestService
     {
         // A null message is sent as an empty value. The text is escaped because it travels in the
         // query string.
-        Uri uri = new Uri($"https://tech.example/error/logerror?message={Uri.EscapeDataString(message ?? string.Empty)}");
+        Uri uri = new Uri($"{TechHost}/error/logerror?message={Uri.EscapeDataString(message ?? string.Empty)}");
         try
         {
             HttpResponseMessage response = await _client.GetAsync(uri);
@@ -117,10 +120,9 @@ public class RestService : IRestService
         // Only spaces are turned into underscores. All other characters in the name, and the
         // company value, go into the query as given.
         var techName = username.Replace(" ", "_");
-        Uri uri = new Uri($"https://tech.example/error/uploadtechnicianlogfile?techId={techName}&company={company}");
-        // "hh" is the 12-hour clock with no AM/PM marker, so uploads twelve hours apart in the
-        // same minute and second get the same name.
-        var filename = DateTime.UtcNow.ToString("MMddyyyyhhmmss") + ".zip";
+        Uri uri = new Uri($"{TechHost}/error/uploadtechnicianlogfile?techId={techName}&company={company}");
+        // "HH" is the 24-hour clock, so the name gives the hour of the upload.
+        var filename = DateTime.UtcNow.ToString("MMddyyyyHHmmss") + ".zip";
 
         try
         {

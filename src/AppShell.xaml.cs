@@ -1,0 +1,10 @@
+namespace TechLocation;
+
+public partial class AppShell : Shell
+{
+    public AppShell()
+    {
+        InitializeComponent();
+        Routing.RegisterRoute("TechEvents", typeof(TechnicianWebViewPage));
+    }
+}

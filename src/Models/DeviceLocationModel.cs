@@ -1,0 +1,3 @@
+namespace TechLocation.Models;
+
+public record DeviceLocationModel(double Latitude, double Longitude, double Bearing);

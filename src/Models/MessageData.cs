@@ -1,0 +1,3 @@
+namespace TechLocation.Models;
+
+public record MessageData(string Message, bool Start);
