@@ -58,6 +58,7 @@ public static class Device
     public static void Boot()
     {
         Ended = false;
+        Transcript.GetStringBuilder().Clear();
         _queue = new();
         _queued = _operations = 0;
         _services = new();

@@ -10,6 +10,8 @@ public class Backend
 {
     public string Version { get; set; } = "1.0.0";
     public bool ForceUpdate { get; set; }
+    // The key that the location API takes.
+    public string ApiKey { get; set; } = "YOUR_API_KEY";
 
     public List<JsonNode> Locations { get; } = new();
     public List<string> Errors { get; } = new();
@@ -33,7 +35,7 @@ public class Backend
 
         app.MapPost("/prod/v2/api/GPSLocation", async (HttpRequest request) =>
         {
-            if (!request.Headers.ContainsKey("X-API-Key"))
+            if (request.Headers["X-API-Key"] != ApiKey)
                 return Results.Unauthorized();
             var source = (await JsonNode.ParseAsync(request.Body))?["source"];
             if (source == null)
