@@ -127,7 +127,8 @@ public static class Device
                 done.SetException(ex);
             }
         });
-        if (!Ended)
+        while (Task.WaitAny([done.Task], 20) < 0 && !Ended) { }
+        if (done.Task.IsFaulted)
             done.Task.GetAwaiter().GetResult();
         Settle();
     }

@@ -16,6 +16,7 @@ public class WebAppTests : AppTest
     public void Login_IsStoredWhenLeftAndFilledInOnReturn()
     {
         OpenWebApp("/identity/account/login");
+        Preferences.Set("UserPassword", "old");
         Device.Run(() =>
         {
             Device.Web.Type("Input_UserName", "bob");
@@ -26,6 +27,7 @@ public class WebAppTests : AppTest
 
         Assert.Equal(("bob", "IXVIRO"), (Preferences.Get("Username", ""), Preferences.Get("UserCompany", "")));
         Assert.Equal("secret", SecureStorage.Default.GetAsync("UserPassword").Result);
+        Assert.False(Preferences.ContainsKey("UserPassword"));
         Go("/identity/account/login");
         Assert.Equal(("\"bob\"", "\"secret\"", "\"IXVIRO\""), (Input("Input_UserName"), Input("Input_Password"), Input("Input_Company")));
     }
