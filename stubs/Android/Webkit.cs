@@ -112,15 +112,22 @@ namespace Android.Webkit
         }
 
         /// <summary>
-        /// Runs the script in the loaded page and answers as Android does: JSON, "null" for nothing.
+        /// Runs the script in the loaded page and answers as Android does: JSON, "null" for nothing or an error.
         /// </summary>
         public string EvaluateJavascript(string script)
         {
             if (_document == null)
                 return "null";
             var engine = _browser.GetService<JsScriptingService>().GetOrCreateJint(_document);
-            var value = engine.Evaluate(script);
-            return value.IsNull() || value.IsUndefined() ? "null" : new JsonSerializer(engine).Serialize(value).ToString();
+            try
+            {
+                var value = engine.Evaluate(script);
+                return value.IsNull() || value.IsUndefined() ? "null" : new JsonSerializer(engine).Serialize(value).ToString();
+            }
+            catch (Jint.Runtime.JavaScriptException)
+            {
+                return "null";
+            }
         }
 
         public void Type(string id, string text) => ((IHtmlInputElement)_document.GetElementById(id)).Value = text;
