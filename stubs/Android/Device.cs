@@ -296,7 +296,13 @@ public static class Device
     {
         public override void Post(SendOrPostCallback d, object state) => Device.Post(() => d(state));
 
-        public override void Send(SendOrPostCallback d, object state) => Run(() => d(state));
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (OnMainThread)
+                d(state);
+            else
+                Run(() => d(state));
+        }
 
         public override void OperationStarted() => Interlocked.Increment(ref _operations);
 
