@@ -54,7 +54,7 @@ public partial class MainPage : ContentPage
         updateURL = "https://techmobile.ixviro.example/android.html";
 
         // Both strings go through System.Version, so "1.2.10" is newer than "1.2.9"; a string that
-        // isn't a dotted number throws here.
+        // isn't a dotted number counts as no newer version.
         if (IsOlderVersion(curVersion, newVersion))
         {
             // A forced update opens the download page and then ends the process, so the app can't
@@ -212,8 +212,8 @@ public partial class MainPage : ContentPage
 
     bool IsOlderVersion(string curVersion, string newVersion)
     {
-        var cur = new Version(curVersion);
-        var next = new Version(newVersion);
+        if (!Version.TryParse(curVersion, out var cur) || !Version.TryParse(newVersion, out var next))
+            return false;
 
         return cur < next ;
     }

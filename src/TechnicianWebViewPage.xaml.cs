@@ -100,11 +100,11 @@ public partial class TechnicianWebViewPage : ContentPage
 
         // Passed to the page's setDevice function as an object literal, for example { "Model":
         // "Pixel 7", ... }.
-        var jsonObj = $"{{ \"Model\": \"{model}\", \"Manufacturer\": \"{manufacturer}\", \"Name\": \"{deviceName}\", \"OSVersion\": \"{version}\", \"Idiom\": \"{idiom}\", \"Platform\": \"{platform}\" }}";
+        var jsonObj = $"{{ \"Model\": \"{model}\", \"Manufacturer\": \"{manufacturer}\", \"Name\": \"{System.Text.Json.JsonEncodedText.Encode(deviceName)}\", \"OSVersion\": \"{version}\", \"Idiom\": \"{idiom}\", \"Platform\": \"{platform}\" }}";
 
 
         var result = "";
-        result = (await TechnicianWebView.EvaluateJavaScriptAsync("setDevice(" + jsonObj + ")")).ToString();
+        result = (await TechnicianWebView.EvaluateJavaScriptAsync("setDevice(" + jsonObj + ")"))?.ToString();
         _logger.LogInformation("Device Info logged: {0}", result);
         return;
 
@@ -243,8 +243,8 @@ public partial class TechnicianWebViewPage : ContentPage
     /// </summary>
     private bool IsOlderVersion(string curVersion, string newVersion)
     {
-        var currentVersion = new Version(curVersion);
-        var latestVersion = new Version(newVersion);
+        if (!Version.TryParse(curVersion, out var currentVersion) || !Version.TryParse(newVersion, out var latestVersion))
+            return false;
         return currentVersion < latestVersion;
     }
     /// <summary>

@@ -133,7 +133,7 @@ public class RestService : IRestService
             var fileBytes = await streamContent.ReadAsByteArrayAsync();
             using var fileContent = new ByteArrayContent(fileBytes);
 
-            fileContent.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse("multipart/form-data");
+            fileContent.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse("application/zip");
             form.Add(fileContent, "file", filename);
 
             var result = await _client.PostAsync(uri, form);

@@ -93,7 +93,7 @@ public class Backend
         <input type="hidden" id="EnRouteTechnicianId" value="{{WebUtility.HtmlEncode(EnRouteTechnicianId)}}" />
         <script>
           var device = null;
-          function setDevice(d) { device = d; return 'Device set: ' + d.Manufacturer + ' ' + d.Model; }
+          function setDevice(d) { device = d; }
         </script>
         """);
 

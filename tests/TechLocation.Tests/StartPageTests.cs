@@ -23,6 +23,7 @@ public class StartPageTests : AppTest
     [InlineData("1.1", false, "Yes", true)]
     [InlineData("1.1", false, "No", false)]
     [InlineData("1.0.0", true, null, false)]
+    [InlineData("2.0-beta", true, null, false)]
     public void VersionCheck_NewerForcedOrAcceptedEndsTheAppElseGoesOnToPermissions(string version, bool force, string answer, bool ends)
     {
         (Server.Version, Server.ForceUpdate) = (version, force);

@@ -121,7 +121,7 @@ public class WebAppTests : AppTest
     }
 
     [Fact]
-    public void FileInput_GetsTheTakenPhotoInTheCacheFolderOrNothing()
+    public void FileInput_GetsTheTakenPhotoInTheCacheFolderOrNothingWhenCancelledOrFailed()
     {
         OpenWebApp("/technicians/takephotos");
         var photo = Path.GetTempFileName();
@@ -136,6 +136,11 @@ public class WebAppTests : AppTest
 
         Device.Run(Device.Web.ChooseFile);
         Device.Answer("Cancel");
+        Assert.Equal("", Device.Web.Received);
+
+        Device.Run(Device.Web.ChooseFile);
+        Device.Answer("Choose Photo");
+        Device.Answer(photo + ".missing");
         Assert.Equal("", Device.Web.Received);
     }
 

@@ -59,6 +59,7 @@ internal class TechWebChromeClient : MauiWebChromeClient
             catch (Exception ex)
             {
                 System.Console.WriteLine("CapturePhotoAsync THREW: " + ex.Message);
+                filePathCallback!.OnReceiveValue(null!);
             }
         });
         alert.SetNegativeButton("Choose Photo", async (alertArgs, sender) =>
@@ -72,6 +73,7 @@ internal class TechWebChromeClient : MauiWebChromeClient
             catch (Exception ex)
             {
                 System.Console.WriteLine("Error PickPhotoAsync THREW: " + ex.Message);
+                filePathCallback!.OnReceiveValue(null!);
             }
         });
         alert.SetNeutralButton("Cancel", (sender, alertArgs) => { filePathCallback!.OnReceiveValue(null!); });
@@ -90,7 +92,7 @@ internal class TechWebChromeClient : MauiWebChromeClient
         var newFile = Path.Combine(FileSystem.CacheDirectory, photo.FileName);
 
         using (var stream = await photo.OpenReadAsync())
-        using (var newStream = File.OpenWrite(newFile))
+        using (var newStream = File.Create(newFile))
             await stream.CopyToAsync(newStream);
 
         _photoPath = newFile;
