@@ -100,7 +100,7 @@ public partial class TechnicianWebViewPage : ContentPage
 
         // Passed to the page's setDevice function as an object literal, for example { "Model":
         // "Pixel 7", ... }.
-        var jsonObj = $"{{ \"Model\": \"{model}\", \"Manufacturer\": \"{manufacturer}\", \"Name\": \"{System.Text.Json.JsonEncodedText.Encode(deviceName)}\", \"OSVersion\": \"{version}\", \"Idiom\": \"{idiom}\", \"Platform\": \"{platform}\" }}";
+        var jsonObj = $"{{ \"Model\": \"{model}\", \"Manufacturer\": \"{manufacturer}\", \"Name\": \"{JsonEncodedText.Encode(deviceName)}\", \"OSVersion\": \"{version}\", \"Idiom\": \"{idiom}\", \"Platform\": \"{platform}\" }}";
 
 
         var result = "";
@@ -238,8 +238,8 @@ public partial class TechnicianWebViewPage : ContentPage
     }
 
     /// <summary>
-    /// Version needs two to four numeric parts or it throws. Missing parts count as -1, so "1.4" is
-    /// older than "1.4.0".
+    /// Version needs two to four numeric parts, or there is no newer version. Missing parts count
+    /// as -1, so "1.4" is older than "1.4.0".
     /// </summary>
     private bool IsOlderVersion(string curVersion, string newVersion)
     {
