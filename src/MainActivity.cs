@@ -9,7 +9,6 @@ using Android.Webkit;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using TechLocation.Platforms.Android.Handlers;
-using Java.Util.Jar;
 
 namespace TechLocation
 {

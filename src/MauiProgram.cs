@@ -1,5 +1,4 @@
 using CommunityToolkit.Maui;
-using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Mvvm.Messaging;
 using MetroLog.MicrosoftExtensions;
 using MetroLog.Operators;

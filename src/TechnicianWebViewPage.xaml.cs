@@ -1,10 +1,8 @@
 using System.Text.Json;
-using AndroidX.ConstraintLayout.Widget;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Devices;
 using TechLocation.Models;
-using NavigationMode = Microsoft.Maui.Controls.NavigationPage;
 
 
 

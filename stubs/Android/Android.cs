@@ -301,10 +301,6 @@ namespace Java.IO
     }
 }
 
-namespace Java.Util.Jar { }
-
-namespace AndroidX.ConstraintLayout.Widget { }
-
 namespace AndroidX.Core.App
 {
     using Android.App;

@@ -8,8 +8,6 @@ namespace CommunityToolkit.Maui
     }
 }
 
-namespace CommunityToolkit.Maui.Alerts { }
-
 namespace CommunityToolkit.Maui.Core.Extensions
 {
     /// <summary>
