@@ -49,8 +49,7 @@ namespace TechLocation
         {
             // Wraps the given intent in a system chooser whose result comes back under
             // _requestCode.
-            var _intent = Intent.CreateChooser(intent, title);
-            this.StartActivityForResult(_intent, _requestCode);
+            this.StartActivityForResult(Intent.CreateChooser(intent, title), _requestCode);
             return true;
         }
     }

@@ -50,8 +50,7 @@ public partial class MainPage : ContentPage
             forceUpdate = false;
         }
 
-        string updateURL = "";
-        updateURL = "https://techmobile.ixviro.example/android.html";
+        string updateURL = "https://techmobile.ixviro.example/android.html";
 
         // Both strings go through System.Version, so "1.2.10" is newer than "1.2.9"; a string that
         // isn't a dotted number counts as no newer version.

@@ -101,8 +101,7 @@ public partial class TechnicianWebViewPage : ContentPage
         var jsonObj = $"{{ \"Model\": \"{model}\", \"Manufacturer\": \"{manufacturer}\", \"Name\": \"{JsonEncodedText.Encode(deviceName)}\", \"OSVersion\": \"{version}\", \"Idiom\": \"{idiom}\", \"Platform\": \"{platform}\" }}";
 
 
-        var result = "";
-        result = (await TechnicianWebView.EvaluateJavaScriptAsync("setDevice(" + jsonObj + ")"))?.ToString();
+        var result = await TechnicianWebView.EvaluateJavaScriptAsync("setDevice(" + jsonObj + ")");
         _logger.LogInformation("Device Info logged: {0}", result);
         return;
 
@@ -118,7 +117,6 @@ public partial class TechnicianWebViewPage : ContentPage
         var curVersion = AppInfo.Current.VersionString;
         var forceUpdate = true;
         var newVersion = "";
-        var updateURL = "";
 
         var version = await _restService.GetMobileVersionAsync();
         if (version != null)
@@ -133,7 +131,7 @@ public partial class TechnicianWebViewPage : ContentPage
         }
 
 
-        updateURL = "https://techmobile.privenex.example/android.html";
+        var updateURL = "https://techmobile.privenex.example/android.html";
 
         if (IsOlderVersion(curVersion, newVersion))
         {

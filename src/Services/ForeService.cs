@@ -24,9 +24,7 @@ class ForeService : Service
     {
         var input = intent.GetStringExtra("inputExtra");
         Intent notificationIntent = new Intent(this, typeof(MainActivity));
-        PendingIntent pendingIntent = null;
-
-        pendingIntent = PendingIntent.GetActivity(this, 0, notificationIntent, PendingIntentFlags.Immutable);
+        PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, notificationIntent, PendingIntentFlags.Immutable);
 
 
         var notification = new NotificationCompat.Builder(this, MainApplication.ChannelId)
