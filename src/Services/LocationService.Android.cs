@@ -24,14 +24,14 @@ public partial class LocationService : Java.Lang.Object, ILocationListener {
     protected void AndroidStart() {
         WeakReferenceMessenger.Default.Send(new MessageData("Start Requesting Location Changes", true));
 
-        int time2 = 30000; // this is milliseconds
+        int minTime = 30000; // this is milliseconds
         if (_androidLocationManager == null) {
             _androidLocationManager = (LocationManager)Android.App.Application.Context.GetSystemService("location");
         }
         // Android treats these as hints: at most one update per 30000 ms and only after moving at
         // least 1 metre. Registering the same listener again replaces its earlier request instead
         // of adding a second one.
-        _androidLocationManager.RequestLocationUpdates("gps", time2, 1.0f, this);
+        _androidLocationManager.RequestLocationUpdates("gps", minTime, 1.0f, this);
     }
 
     protected void AndroidStop() {

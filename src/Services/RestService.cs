@@ -36,10 +36,10 @@ public class RestService : IRestService
 
         try
         {
-            using HttpClient _client = new();
-            _client.DefaultRequestHeaders.Add("Token", "YOUR_TOKEN");
+            using HttpClient client = new();
+            client.DefaultRequestHeaders.Add("Token", "YOUR_TOKEN");
 
-            HttpResponseMessage response = await _client.GetAsync(uri);
+            HttpResponseMessage response = await client.GetAsync(uri);
 
             if (response.IsSuccessStatusCode)
             {

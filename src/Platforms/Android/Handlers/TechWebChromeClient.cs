@@ -48,7 +48,7 @@ internal class TechWebChromeClient : MauiWebChromeClient
         global::Android.App.AlertDialog.Builder alert = new(webView!.Context);
         alert.SetTitle("Take a Photo or Choose an Existing Photo");
         alert.SetCancelable(false);
-        alert.SetPositiveButton("Take Photo", async (alertArgs, sender) =>
+        alert.SetPositiveButton("Take Photo", async (sender, alertArgs) =>
         {
             try
             {
@@ -62,7 +62,7 @@ internal class TechWebChromeClient : MauiWebChromeClient
                 filePathCallback!.OnReceiveValue(null!);
             }
         });
-        alert.SetNegativeButton("Choose Photo", async (alertArgs, sender) =>
+        alert.SetNegativeButton("Choose Photo", async (sender, alertArgs) =>
         {
             try
             {
